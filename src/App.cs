@@ -220,9 +220,11 @@ public sealed class App
     private async Task LoadBrowserAsync(string path, CancellationToken ct)
     {
         _message = "Loading " + path;
-        var entries = await FileBrowser.EnumerateAsync(path, ct);
+        IReadOnlyList<BrowserEntry> entries;
         // Browser state is replaced only after enumeration returns, so if EnumerateAsync throws,
-        // the previous listing stays on screen.
+        // the previous listing stays on screen and the reason goes into the message line.
+        try { entries = await FileBrowser.EnumerateAsync(path, ct); }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { _message = exception.Message; return; }
         _browserPath = path;
         _browserEntries = entries;
         _browserSelected = 0;
