@@ -40,6 +40,8 @@ public sealed class App
     public async Task<int> RunAsync(CancellationToken ct)
     {
         _settings = await _store.LoadAsync(ct);
+        _playlist.SetRepeat(_settings.RepeatMode);
+        if (_settings.Shuffle) _playlist.ToggleShuffle();
         if (_arguments.Fps is { } requestedFps) _settings.Fps = requestedFps;
         if (_arguments.NoVisualizer) _settings.VisualizerMode = VisualizerMode.Off;
         if (_arguments.Recursive) _settings.Recursive = true;
