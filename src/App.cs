@@ -150,7 +150,7 @@ public sealed class App
         // action runs.
         if (_help)
         {
-            if (key.Key is ConsoleKey.Escape or ConsoleKey.Oem2) _help = false;
+            if (key.Key is ConsoleKey.Escape or ConsoleKey.Oem2 || key.KeyChar == '?') _help = false;
             return true;
         }
         if (_browserVisible)
@@ -208,8 +208,9 @@ public sealed class App
                 _browserVisible = true;
                 await LoadBrowserAsync(_browserPath, ct);
                 break;
-            // Only the '?' character opens help, so an unshifted '/' on the same key is ignored.
-            case ConsoleKey.Oem2 when key.KeyChar == '?': _help = true; break;
+            // Only the '?' character opens help, so an unshifted '/' on the same key is ignored. It
+            // goes by the character, since on Linux '?' arrives as ConsoleKey.None.
+            case var _ when key.KeyChar == '?': _help = true; break;
         }
         return true;
     }
