@@ -340,8 +340,14 @@ public sealed class App
         }
 
         var current = _playlist.CurrentIndex is { } index ? _playlist.Items[index] : null;
+        // The fullscreen visualizer fills everything between the header and the footer.
+        if (_settings.FullscreenVisualizer)
+        {
+            DrawBox(s, 0, 3, width - 1, height - 2, " Spectrum (FFT) ", CellColor.Green);
+            DrawSpectrum(s, 1, 4, width - 2, Math.Max(1, height - 6), bands);
+        }
         // Below 90 columns or 22 rows a compact single-column layout is used, with no queue panel.
-        if (width < 90 || height < 22)
+        else if (width < 90 || height < 22)
         {
             DrawBox(s, 0, 3, width - 1, 7, " Now Playing ", CellColor.Green);
             s.Write(2, 4, Fit(current is null ? "No track selected" : current.Title, width - 4), CellColor.White, CellBackground.Default, true);
@@ -377,7 +383,7 @@ public sealed class App
 
             DrawBox(s, 0, 10, left - 1, playbackTop - 1, " Spectrum (FFT) ", CellColor.Green);
             s.Write(Math.Max(2, left - 33), 11, $"40 Hz - 18 kHz | {_settings.FftSize} bins", CellColor.Cyan, CellBackground.Default, false);
-            DrawSpectrum(s, 1, 12, left - 2, Math.Max(1, playbackTop - 12), bands);
+            DrawSpectrum(s, 1, 12, left - 2, Math.Max(1, playbackTop - 13), bands);
             int half = left / 2;
             DrawBox(s, 0, playbackTop, half - 1, height - 2, " Playback ", CellColor.Green);
             s.Write(3, playbackTop + 2, $"Volume   : {playback.Volume}% {new string('█', Math.Clamp(playback.Volume / 10, 0, 10))}", CellColor.Green);
