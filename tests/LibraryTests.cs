@@ -76,7 +76,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void ScanFiltersSortsRecursesAndSkipsSymbolicLinks()
+    public async Task ScanFiltersSortsRecursesAndSkipsSymbolicLinks()
     {
         var folder = TestFiles.NewFolder();
         foreach (var name in new[] { "b.WAV", "a.mp3", "notes.txt", "sub/c.flac", "sub/deeper/d.m4a" })
@@ -92,7 +92,7 @@ public class LibraryTests
         Assert.Equal(["a.mp3"], Names(FileBrowser.Scan(Path.Combine(folder, "a.mp3"), true)));
         Assert.Empty(FileBrowser.Scan(Path.Combine(folder, "notes.txt"), true));
 
-        var rows = FileBrowser.EnumerateAsync(folder, CancellationToken.None).Result;
+        var rows = await FileBrowser.EnumerateAsync(folder, CancellationToken.None);
         Assert.Equal([("link", true), ("sub", true), ("a.mp3", false), ("b.WAV", false)],
             rows.Select(row => (Path.GetFileName(row.Path), row.IsDirectory)));
     }
