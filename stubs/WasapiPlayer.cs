@@ -26,11 +26,10 @@ public sealed class WasapiPlayer : IDisposable
 
     public void Play()
     {
-        if (_source is null) throw new InvalidOperationException("Init must be called before Play.");
         var resume = _state == PlaybackState.Paused;
         _state = PlaybackState.Playing;
         if (resume) return;
-        _thread = new Thread(() => Pump(_source)) { IsBackground = true, Name = "WasapiPlayer stand-in" };
+        _thread = new Thread(() => Pump(_source!)) { IsBackground = true, Name = "WasapiPlayer stand-in" };
         _thread.Start();
     }
 

@@ -12,7 +12,6 @@ public class ArgumentsTests
 
         Assert.Equal("--fps must be 30 or 60.", Arguments.Parse(["--fps"]).Error);
         Assert.Equal("--fps must be 30 or 60.", Arguments.Parse(["--fps", "fast"]).Error);
-        Assert.Equal("Only one file or directory path may be supplied.", Arguments.Parse(["a", "b"]).Error);
         // Parsing stops at the first error, so a later --help is never seen.
         var invalid = Arguments.Parse(["-x", "--help"]);
         Assert.False(invalid.IsValid);

@@ -15,7 +15,7 @@ public class AudioTests
         using var engine = new AudioEngine(new SampleRingBuffer(4096));
         var ended = 0;
         engine.Ended += () => ended++;
-        engine.Open(TestFiles.Wav(_folder, "tone.wav", 2, 22050, 2));
+        engine.Open(TestFiles.Wav(_folder, "tone.wav", 2));
         Assert.True(engine.Snapshot is { State: PlaybackState.Playing, SampleRate: 22050, Channels: 2 });
         engine.TogglePause();
         Assert.Equal(PlaybackState.Paused, engine.Snapshot.State);

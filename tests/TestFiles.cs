@@ -12,11 +12,11 @@ internal static class TestFiles
         return folder;
     }
 
-    /// <summary>A 440 Hz tone as 16-bit PCM.</summary>
-    public static string Wav(string folder, string name, double seconds, int sampleRate = 22050, int channels = 2)
+    /// <summary>A 440 Hz tone as 16-bit PCM, 22050 Hz stereo.</summary>
+    public static string Wav(string folder, string name, double seconds)
     {
         var path = Path.Combine(folder, name);
-        WaveFileWriter.CreateWaveFile16(path, new SignalGenerator(sampleRate, channels) { Frequency = 440, Gain = 0.5 }
+        WaveFileWriter.CreateWaveFile16(path, new SignalGenerator(22050, 2) { Frequency = 440, Gain = 0.5 }
             .Take(TimeSpan.FromSeconds(seconds)));
         return path;
     }

@@ -6,7 +6,7 @@ public static class FileBrowser
     private static readonly HashSet<string> AudioExtensions = new(StringComparer.OrdinalIgnoreCase)
         { ".wav", ".mp3", ".m4a", ".aac", ".wma", ".flac" };
 
-    public static bool IsAudio(string path) => AudioExtensions.Contains(System.IO.Path.GetExtension(path));
+    private static bool IsAudio(string path) => AudioExtensions.Contains(System.IO.Path.GetExtension(path));
 
     /// <summary>
     /// A file gives itself when it is audio; a folder gives its audio files sorted by path. Reparse
