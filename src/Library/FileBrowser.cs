@@ -16,12 +16,8 @@ public static class FileBrowser
     {
         path = System.IO.Path.GetFullPath(path);
         if (File.Exists(path)) return IsAudio(path) ? [path] : [];
-        var options = new EnumerationOptions
-        {
-            RecurseSubdirectories = recursive,
-            AttributesToSkip = FileAttributes.ReparsePoint,
-            IgnoreInaccessible = true,
-        };
+        // EnumerationOptions skips folders that cannot be read by default.
+        var options = new EnumerationOptions { RecurseSubdirectories = recursive, AttributesToSkip = FileAttributes.ReparsePoint };
         return Directory.EnumerateFiles(path, "*", options).Where(IsAudio).Order(StringComparer.OrdinalIgnoreCase);
     }
 

@@ -7,5 +7,5 @@ namespace Yacplayer.Library;
 public sealed record TrackEntry(string Path)
 {
     public string Title { get; } = System.IO.Path.GetFileNameWithoutExtension(Path);
-    public string? Artist { get; init; }
+    public string? Artist => null;
 }
