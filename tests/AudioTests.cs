@@ -81,6 +81,25 @@ public class AudioTests
     }
 
     [Fact]
+    public void RingReadsStayInOrderWhileTheWriterLapsTheReader()
+    {
+        var ring = new SampleRingBuffer(64);
+        var writer = Task.Run(() =>
+        {
+            for (var next = 0; next < 1 << 21; next += 8)
+                ring.Write([next, next + 1, next + 2, next + 3, next + 4, next + 5, next + 6, next + 7]);
+        });
+        var read = new float[64];
+        var last = -1f;
+        while (!writer.IsCompleted || ring.Count > 0)
+            foreach (var value in read[..ring.Read(read)])
+            {
+                Assert.True(value > last, $"{value} read after {last}");
+                last = value;
+            }
+    }
+
+    [Fact]
     public void TapForwardsStereoAndWritesItsMonoAverage()
     {
         float[] samples = [0.5f, -0.1f, 1f, 0f];

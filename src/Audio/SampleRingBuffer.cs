@@ -23,21 +23,25 @@ public sealed class SampleRingBuffer
     public void Write(ReadOnlySpan<float> values)
     {
         var write = _write;
+        var minimum = write + values.Length - Capacity;
+        // When the writer laps the reader, unread old samples are dropped before their slots are
+        // overwritten. With capacity 4, six writes move _read from 0 to 2.
+        for (var read = Volatile.Read(ref _read); read < minimum; read = Volatile.Read(ref _read))
+            if (Interlocked.CompareExchange(ref _read, minimum, read) == read) break;
         foreach (var value in values) _data[(int)(write++ % Capacity)] = value;
         Volatile.Write(ref _write, write);
-        var minimum = write - Capacity;
-        // When the writer laps the reader, unread old samples are dropped. With capacity 4, six
-        // writes move _read from 0 to 2.
-        if (Volatile.Read(ref _read) < minimum) Volatile.Write(ref _read, minimum);
     }
 
     public int Read(Span<float> destination)
     {
-        var read = Volatile.Read(ref _read);
-        var count = (int)Math.Min(destination.Length, Math.Max(0, Volatile.Read(ref _write) - read));
-        for (var i = 0; i < count; i++) destination[i] = _data[(int)((read + i) % Capacity)];
-        Volatile.Write(ref _read, read + count);
-        return count;
+        while (true)
+        {
+            var read = Volatile.Read(ref _read);
+            var count = (int)Math.Min(destination.Length, Math.Max(0, Volatile.Read(ref _write) - read));
+            for (var i = 0; i < count; i++) destination[i] = _data[(int)((read + i) % Capacity)];
+            // A moved _read means the writer dropped these samples and may have overwritten the copy.
+            if (Interlocked.CompareExchange(ref _read, read + count, read) == read) return count;
+        }
     }
 
     /// <summary>
