@@ -428,9 +428,8 @@ public sealed class App
 
     private void DrawSpectrum(ScreenBuffer screen, int left, int top, int width, int height, float[] bands)
     {
-        // The spectrum is drawn only when VisualizerMode holds its default (zero) value. Any other
-        // mode leaves the box empty.
-        if (_settings.VisualizerMode == default && width > 0 && height > 0)
+        // The spectrum is drawn only in Spectrum mode. Any other mode leaves the box empty.
+        if (_settings.VisualizerMode == VisualizerMode.Spectrum && width > 0 && height > 0)
         {
             int bottom = top + height - 1;
             for (int x = 0; x < width; x++)
