@@ -519,9 +519,9 @@ public sealed class App
         if (right - left < 4 || bottom - top < 2) return;
         var frame = color == CellColor.Green ? CellColor.BrightGreen : color;
         screen.Write(left, top, "+" + new string('-', right - left - 1) + "+", frame);
-        var selectedBackground = color == CellColor.Green ? CellBackground.BrightGreen : CellBackground.Default;
-        var selectedForeground = color == CellColor.Green ? CellColor.Black : CellColor.Yellow;
-        screen.Write(left + 2, top, title, selectedForeground, selectedBackground, true);
+        var titleBackground = color == CellColor.Green ? CellBackground.BrightGreen : CellBackground.Default;
+        var titleForeground = color == CellColor.Green ? CellColor.Black : CellColor.Yellow;
+        screen.Write(left + 2, top, title, titleForeground, titleBackground, true);
         for (int y = top + 1; y < bottom; y++)
         {
             screen.Write(left, y, "|", frame);
