@@ -324,37 +324,37 @@ public sealed class App
 
     private ScreenBuffer Draw(int width, int height, PlaybackSnapshot playback, float[] bands)
     {
-        var s = new ScreenBuffer(width, height);
-        DrawBox(s, 0, 0, width - 1, 2, " Yacplayer ", CellColor.Green);
+        var screen = new ScreenBuffer(width, height);
+        DrawBox(screen, 0, 0, width - 1, 2, " Yacplayer ", CellColor.Green);
         string state = playback.State == PlaybackState.Playing ? "> PLAYING" : playback.State.ToString().ToUpperInvariant();
         // One cell per 10 %, clamped to 10 cells. For example, 57 % shows 5 filled cells and 5
         // dots.
         int volumeCells = Math.Clamp(playback.Volume / 10, 0, 10);
         string transport = $"{state}  |  Vol {playback.Volume,3}% {new string('█', volumeCells)}{new string('.', 10 - volumeCells)}  |  Repeat: {_playlist.Repeat}  |  Shuffle: {(_playlist.Shuffle ? "On" : "Off")}  |  Output: WASAPI";
-        s.Write(14, 1, Fit(transport, Math.Max(1, width - 16)), CellColor.White, CellBackground.Default, true);
+        screen.Write(14, 1, Fit(transport, Math.Max(1, width - 16)), CellColor.White, CellBackground.Default, true);
 
         if (_browserVisible)
         {
-            DrawBrowser(s, width, height);
-            return s;
+            DrawBrowser(screen, width, height);
+            return screen;
         }
 
         var current = _playlist.CurrentIndex is { } index ? _playlist.Items[index] : null;
         // The fullscreen visualizer fills everything between the header and the footer.
         if (_settings.FullscreenVisualizer)
         {
-            DrawBox(s, 0, 3, width - 1, height - 2, " Spectrum (FFT) ", CellColor.Green);
-            DrawSpectrum(s, 1, 4, width - 2, Math.Max(1, height - 6), bands);
+            DrawBox(screen, 0, 3, width - 1, height - 2, " Spectrum (FFT) ", CellColor.Green);
+            DrawSpectrum(screen, 1, 4, width - 2, Math.Max(1, height - 6), bands);
         }
         // Below 90 columns or 22 rows a compact single-column layout is used, with no queue panel.
         else if (width < 90 || height < 22)
         {
-            DrawBox(s, 0, 3, width - 1, 7, " Now Playing ", CellColor.Green);
-            s.Write(2, 4, Fit(current is null ? "No track selected" : current.Title, width - 4), CellColor.White, CellBackground.Default, true);
-            s.Write(2, 5, Fit(current?.Artist ?? "Select a track with F", width - 4), CellColor.Green, CellBackground.Default, false);
-            DrawProgress(s, 2, 6, width - 4, playback);
-            DrawBox(s, 0, 8, width - 1, height - 2, " Spectrum (FFT) ", CellColor.Green);
-            DrawSpectrum(s, 1, 10, width - 2, Math.Max(1, height - 12), bands);
+            DrawBox(screen, 0, 3, width - 1, 7, " Now Playing ", CellColor.Green);
+            screen.Write(2, 4, Fit(current is null ? "No track selected" : current.Title, width - 4), CellColor.White, CellBackground.Default, true);
+            screen.Write(2, 5, Fit(current?.Artist ?? "Select a track with F", width - 4), CellColor.Green, CellBackground.Default, false);
+            DrawProgress(screen, 2, 6, width - 4, playback);
+            DrawBox(screen, 0, 8, width - 1, height - 2, " Spectrum (FFT) ", CellColor.Green);
+            DrawSpectrum(screen, 1, 10, width - 2, Math.Max(1, height - 12), bands);
         }
         else
         {
@@ -364,13 +364,13 @@ public sealed class App
             int nowBottom = 9;
             // The Playback and Audio Info boxes take the last 9 rows.
             int playbackTop = height - 9;
-            DrawBox(s, 0, 3, left - 1, nowBottom, " Now Playing ", CellColor.Green);
-            s.Write(3, 5, Fit(current is null ? "No track selected" : current.Title, left - 6), CellColor.White, CellBackground.Default, true);
-            s.Write(3, 6, Fit(current?.Artist ?? "Open the file browser with F", left - 6), CellColor.Green, CellBackground.Default, false);
-            s.Write(3, 7, $"{Path.GetExtension(playback.Path ?? "").TrimStart('.').ToUpperInvariant(),-6} | {playback.SampleRate / 1000.0:0.0} kHz | {playback.Channels} ch | {playback.Duration:mm\\:ss}");
-            DrawProgress(s, 3, 8, left - 6, playback);
+            DrawBox(screen, 0, 3, left - 1, nowBottom, " Now Playing ", CellColor.Green);
+            screen.Write(3, 5, Fit(current is null ? "No track selected" : current.Title, left - 6), CellColor.White, CellBackground.Default, true);
+            screen.Write(3, 6, Fit(current?.Artist ?? "Open the file browser with F", left - 6), CellColor.Green, CellBackground.Default, false);
+            screen.Write(3, 7, $"{Path.GetExtension(playback.Path ?? "").TrimStart('.').ToUpperInvariant(),-6} | {playback.SampleRate / 1000.0:0.0} kHz | {playback.Channels} ch | {playback.Duration:mm\\:ss}");
+            DrawProgress(screen, 3, 8, left - 6, playback);
 
-            DrawBox(s, left, 3, width - 1, height - 2, $" Queue ({_playlist.Items.Count}) ", CellColor.Green);
+            DrawBox(screen, left, 3, width - 1, height - 2, $" Queue ({_playlist.Items.Count}) ", CellColor.Green);
             int rows = Math.Max(1, height - 8);
             for (int i = 0; i < rows && i < _playlist.Items.Count; i++)
             {
@@ -378,36 +378,36 @@ public sealed class App
                 bool active = i == _playlist.CurrentIndex;
                 bool selected = i == _playlist.SelectedIndex;
                 string line = $"{(active ? '>' : ' ')} {i + 1,2}. {track.Title}";
-                s.Write(left + 2, 5 + i, Fit(line, width - left - 4), active ? CellColor.Black : selected ? CellColor.Yellow : CellColor.Default, active ? CellBackground.Green : CellBackground.Default, active);
+                screen.Write(left + 2, 5 + i, Fit(line, width - left - 4), active ? CellColor.Black : selected ? CellColor.Yellow : CellColor.Default, active ? CellBackground.Green : CellBackground.Default, active);
             }
 
-            DrawBox(s, 0, 10, left - 1, playbackTop - 1, " Spectrum (FFT) ", CellColor.Green);
-            s.Write(Math.Max(2, left - 33), 11, $"40 Hz - 18 kHz | {_settings.FftSize} bins", CellColor.Cyan, CellBackground.Default, false);
-            DrawSpectrum(s, 1, 12, left - 2, Math.Max(1, playbackTop - 13), bands);
+            DrawBox(screen, 0, 10, left - 1, playbackTop - 1, " Spectrum (FFT) ", CellColor.Green);
+            screen.Write(Math.Max(2, left - 33), 11, $"40 Hz - 18 kHz | {_settings.FftSize} bins", CellColor.Cyan, CellBackground.Default, false);
+            DrawSpectrum(screen, 1, 12, left - 2, Math.Max(1, playbackTop - 13), bands);
             int half = left / 2;
-            DrawBox(s, 0, playbackTop, half - 1, height - 2, " Playback ", CellColor.Green);
-            s.Write(3, playbackTop + 2, $"Volume   : {playback.Volume}% {new string('█', Math.Clamp(playback.Volume / 10, 0, 10))}", CellColor.Green);
-            s.Write(3, playbackTop + 3, $"Repeat   : {_playlist.Repeat}");
-            s.Write(3, playbackTop + 4, "Shuffle  : " + (_playlist.Shuffle ? "On" : "Off"));
-            s.Write(3, playbackTop + 5, "Output   : WASAPI shared");
-            DrawBox(s, half, playbackTop, left - 1, height - 2, " Audio Info ", CellColor.Green);
-            s.Write(half + 3, playbackTop + 2, "Format      : " + Path.GetExtension(playback.Path ?? "").TrimStart('.').ToUpperInvariant(), CellColor.Green);
-            s.Write(half + 3, playbackTop + 3, $"Sample rate : {playback.SampleRate:N0} Hz", CellColor.Green);
-            s.Write(half + 3, playbackTop + 4, $"Channels    : {playback.Channels}", CellColor.Green);
-            s.Write(half + 3, playbackTop + 5, $"Duration    : {playback.Duration:mm\\:ss}", CellColor.Green);
+            DrawBox(screen, 0, playbackTop, half - 1, height - 2, " Playback ", CellColor.Green);
+            screen.Write(3, playbackTop + 2, $"Volume   : {playback.Volume}% {new string('█', Math.Clamp(playback.Volume / 10, 0, 10))}", CellColor.Green);
+            screen.Write(3, playbackTop + 3, $"Repeat   : {_playlist.Repeat}");
+            screen.Write(3, playbackTop + 4, "Shuffle  : " + (_playlist.Shuffle ? "On" : "Off"));
+            screen.Write(3, playbackTop + 5, "Output   : WASAPI shared");
+            DrawBox(screen, half, playbackTop, left - 1, height - 2, " Audio Info ", CellColor.Green);
+            screen.Write(half + 3, playbackTop + 2, "Format      : " + Path.GetExtension(playback.Path ?? "").TrimStart('.').ToUpperInvariant(), CellColor.Green);
+            screen.Write(half + 3, playbackTop + 3, $"Sample rate : {playback.SampleRate:N0} Hz", CellColor.Green);
+            screen.Write(half + 3, playbackTop + 4, $"Channels    : {playback.Channels}", CellColor.Green);
+            screen.Write(half + 3, playbackTop + 5, $"Duration    : {playback.Duration:mm\\:ss}", CellColor.Green);
         }
 
         string footer = _help ? "Esc Close help" : "Hotkeys: [Space] Play/Pause | [Left/Right] Seek | [Up/Down] Select | [F] Files | [S] Shuffle | [R] Repeat | [Q] Quit | [?] Help";
-        s.Write(0, height - 1, Fit(footer, width), CellColor.Green, CellBackground.Default, true);
+        screen.Write(0, height - 1, Fit(footer, width), CellColor.Green, CellBackground.Default, true);
         if (_help)
         {
             // Blanks the interior first so the help text covers the panels drawn beneath it.
-            for (int y = 2; y < height - 2; y++) s.Write(2, y, new string(' ', Math.Max(0, width - 4)));
-            s.Write(4, 3, "KEYS: Space pause  X stop  N/P next/prev  Left/Right seek");
-            s.Write(4, 4, "+/- volume  M mute  Enter play  Del remove  S shuffle");
-            s.Write(4, 5, "R repeat  V visualizer  H fullscreen  Q quit  Esc close");
+            for (int y = 2; y < height - 2; y++) screen.Write(2, y, new string(' ', Math.Max(0, width - 4)));
+            screen.Write(4, 3, "KEYS: Space pause  X stop  N/P next/prev  Left/Right seek");
+            screen.Write(4, 4, "+/- volume  M mute  Enter play  Del remove  S shuffle");
+            screen.Write(4, 5, "R repeat  V visualizer  H fullscreen  Q quit  Esc close");
         }
-        return s;
+        return screen;
     }
 
     private static void DrawProgress(ScreenBuffer screen, int x, int y, int width, PlaybackSnapshot playback)
